@@ -61,10 +61,7 @@ public class CrewTests {
     [Fact]
     public void CrewSize_LeavingTheSaveReturnsToOne() {
         Game.Load();
-        Assert.Contains("Left game session; crew scaling inactive.", Game.Capture(() => {
-            GameHost.LeaveSave();
-            Game.Poll();
-        }));
+        Assert.Contains("Left game session; crew scaling inactive.", Game.Capture(Game.Leave));
         Assert.Equal(1, Crew.CrewSize);
         Assert.Equal(1f, Crew.Multiplier(ScaledSystem.RankXp));
     }

@@ -39,10 +39,15 @@ internal static class Game {
     /// <summary>Half a second of game time, so the mod polls once.</summary>
     public static void Poll() => GameHost.Frame(0.5f);
 
-    /// <summary>Leaves the current save and loads another as host; stored is the crew size the save holds.</summary>
-    public static string Load(int? stored = null) => Capture(() => {
+    /// <summary>Leaves the save, and the mod sees it at its next poll.</summary>
+    public static void Leave() {
         GameHost.LeaveSave();
         Poll();
+    }
+
+    /// <summary>Leaves the current save and loads another as host; stored is the crew size the save holds.</summary>
+    public static string Load(int? stored = null) => Capture(() => {
+        Leave();
         GameHost.LoadSave();
         if (stored != null) {
             NetworkSingleton<VariableDatabase>.Instance.SetVariableValue(Crew.CrewSizeVar, stored.ToString(), false);
@@ -52,8 +57,7 @@ internal static class Game {
 
     /// <summary>Leaves the save and joins the same session as a client, which reads the host's variables.</summary>
     public static void JoinAsClient() {
-        GameHost.LeaveSave();
-        Poll();
+        Leave();
         InstanceFinder.IsServer = false;
         LoadManager.Instance.IsGameLoaded = true;
         Poll();

@@ -47,8 +47,7 @@ public class WorldTests {
         Game.Load();
         Game.Poll();
         Assert.Equal((4, 7, 200f, 600f), (data.MinOrdersPerWeek, data.MaxOrdersPerWeek, data.MinWeeklySpend, data.MaxWeeklySpend));
-        GameHost.LeaveSave();
-        Game.Poll();
+        Game.Leave();
         Assert.Equal((2, 5, 100f, 300f), (data.MinOrdersPerWeek, data.MaxOrdersPerWeek, data.MinWeeklySpend, data.MaxWeeklySpend));
     }
 
