@@ -149,7 +149,7 @@ internal static class XpScaling {
             return;
         }
         var m = Crew.Multiplier(Sys);
-        var readV = Crew.ReadVar("crewscaling_xpnorm");
+        var readV = Crew.ReadVar(Crew.XpNormVar);
         // The stored value is the multiplier times 1000. Values of 100 or more are decoded.
         // Smaller positive values are taken as they stand, and zero or less means 1.
         var lastNormalized = readV <= 0f ? 1f : readV >= 100f ? readV / 1000f : readV;
@@ -166,6 +166,6 @@ internal static class XpScaling {
         }
         // Stored even when TotalXP already matched, so the check is skipped until the multiplier
         // changes again.
-        Crew.WriteVar("crewscaling_xpnorm", m * 1000f);
+        Crew.WriteVar(Crew.XpNormVar, m * 1000f);
     }
 }
