@@ -94,13 +94,13 @@ internal static class XpScaling {
         if (!Crew.Active(Sys) || !Crew.IsHost) {
             return true;
         }
-        var threw = false;
+        var grantStarted = false;
         try {
             var lm = __instance;
             var xp = __0;
             // Set to true just before the first state change. If the code throws after this point,
             // vanilla is not run as well.
-            threw = true;
+            grantStarted = true;
             NetworkSingleton<DailySummary>.Instance.AddXP(xp);
             pXP.SetValue(lm, lm.XP + xp);
             pTotalXP.SetValue(lm, lm.TotalXP + xp);
@@ -131,8 +131,8 @@ internal static class XpScaling {
         }
         catch (System.Exception e) {
             // Once the grant has started, running vanilla as well could apply part of it twice.
-            Log.Error($"XP scaling failed{(threw ? " part-way through a grant" : ", using vanilla for this grant")}: {e}");
-            return !threw;
+            Log.Error($"XP scaling failed{(grantStarted ? " part-way through a grant" : ", using vanilla for this grant")}: {e}");
+            return !grantStarted;
         }
     }
 
