@@ -30,13 +30,13 @@ namespace CrewScaling
         static void StartDeal_Prefix(CartelDealManager __instance)
         {
             // Clients never scale; the host's rolled quantity is what counts.
-            if (!Crew.Active(ScaledSystem.CartelQuota) || !Crew.IsHost) return;
+            if (!Crew.Active(Sys) || !Crew.IsHost) return;
             vanilla ??= (__instance.ProductQuantityMin, __instance.ProductQuantityMax);
-            float m = Crew.Multiplier(ScaledSystem.CartelQuota);
+            float m = Crew.Multiplier(Sys);
             // A range of 10-20 at crew 2 with K 0.5 becomes 15-30.
             __instance.ProductQuantityMin = Mathf.RoundToInt(vanilla.Value.min * m);
             __instance.ProductQuantityMax = Mathf.RoundToInt(vanilla.Value.max * m);
-            Log.Scaled(ScaledSystem.CartelQuota, "quota range", $"{vanilla.Value.min}-{vanilla.Value.max}",
+            Log.Scaled(Sys, "quota range", $"{vanilla.Value.min}-{vanilla.Value.max}",
                 $"{__instance.ProductQuantityMin}-{__instance.ProductQuantityMax}");
         }
 

@@ -41,7 +41,7 @@ namespace CrewScaling
         /// </summary>
         internal static void Refresh()
         {
-            float m = Crew.Multiplier(ScaledSystem.DealVolume);
+            float m = Crew.Multiplier(Sys);
             // Nothing is captured while unscaled, so vanilla values are read before the first
             // change.
             if (m == 1f && appliedMultiplier == 1f) return;
@@ -66,7 +66,7 @@ namespace CrewScaling
                 Set(v, m);
             }
             if (appliedMultiplier != m && Log.On)
-                Log.Scaled(ScaledSystem.DealVolume, "customer orders/week and weekly spend multiplier", 1, m);
+                Log.Scaled(Sys, "customer orders/week and weekly spend multiplier", 1, m);
             appliedMultiplier = m;
         }
 
