@@ -195,6 +195,6 @@ internal static class PriceScaling {
         mingCache = null;
     }
 
-    private static Il2CppScheduleOne.Dialogue.DialogueController_Ming[] mingCache;
+    private static DialogueController_Ming[] mingCache;
     private static float nextMingScan;
 }
